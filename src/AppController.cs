@@ -36,6 +36,7 @@ public sealed class AppController
     {
         Settings = settings;
         _color = (Color)ColorConverter.ConvertFromString(settings.Palette[0]);
+        _toolbar = new ToolbarWindow(this);
         Actions =
         [
             ("cursor", "Cursor (click through)", Cursor),
@@ -53,7 +54,6 @@ public sealed class AppController
             ("clear", "Clear all ink", Clear),
             ("toggleOverlay", "Hide or show the ink", ToggleOverlay),
         ];
-        _toolbar = new ToolbarWindow(this);
         ShowOverlay();
         _toolbar.Reveal();
         // The toolbar lives until Quit, so its window receives WM_HOTKEY.
