@@ -6,8 +6,7 @@ using InkOverlay.App.Native;
 using InkOverlay.Core;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
-using SolidBrush = System.Windows.Media.SolidColorBrush;
-using VK = System.Windows.Input.Key;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 
 namespace InkOverlay.App;
 
@@ -21,7 +20,7 @@ public sealed class SettingsWindow : Window
     private readonly Dictionary<string, TextBox> _boxes = new();
     private readonly TextBlock _msg = new()
     {
-        Foreground = new SolidBrush(Color.FromRgb(0xF8, 0x71, 0x71)),
+        Foreground = new SolidColorBrush(Color.FromRgb(0xF8, 0x71, 0x71)),
         Margin = new Thickness(0, 6, 0, 0),
         TextWrapping = TextWrapping.Wrap
     };
@@ -36,8 +35,8 @@ public sealed class SettingsWindow : Window
         WindowStartupLocation = WindowStartupLocation.CenterScreen;
         Topmost = true;
         ResizeMode = ResizeMode.NoResize;
-        Background = new SolidBrush(Color.FromRgb(0x1A, 0x16, 0x25));
-        Foreground = new SolidBrush(Color.FromRgb(0xF5, 0xF0, 0xE8));
+        Background = new SolidColorBrush(Color.FromRgb(0x1A, 0x16, 0x25));
+        Foreground = new SolidColorBrush(Color.FromRgb(0xF5, 0xF0, 0xE8));
         try { Icon = System.Windows.Media.Imaging.BitmapFrame.Create(new Uri("pack://application:,,,/InkOverlay.ico")); } catch { }
 
         var panel = new StackPanel();
@@ -93,14 +92,13 @@ public sealed class SettingsWindow : Window
             IsReadOnly = true, // typed into below, not editable as text
             Padding = new Thickness(6, 3, 6, 3),
             Cursor = System.Windows.Input.Cursors.Arrow,
-            Background = new SolidBrush(Color.FromRgb(0x25, 0x20, 0x38)),
+            Background = new SolidColorBrush(Color.FromRgb(0x25, 0x20, 0x38)),
             Foreground = Foreground,
             CaretBrush = Brushes.Transparent,
-            BorderBrush = new SolidBrush(Color.FromArgb(0x55, 255, 255, 255)),
+            BorderBrush = new SolidColorBrush(Color.FromArgb(0x55, 255, 255, 255)),
             ToolTip = "Click, then press the shortcut. Backspace clears."
         };
-        var boxId = id;
-        box.PreviewKeyDown += (_, e) => Capture(boxId, box, e);
+        box.PreviewKeyDown += (_, e) => Capture(id, box, e);
         Grid.SetColumn(box, 1);
         row.Children.Add(box);
 
@@ -119,16 +117,16 @@ public sealed class SettingsWindow : Window
         // has to move focus by hand below.
         e.Handled = true;
         // Alt combinations arrive as Key.System, with the real key in SystemKey.
-        var key = e.Key == VK.System ? e.SystemKey : e.Key;
+        var key = e.Key == Key.System ? e.SystemKey : e.Key;
         // A lone modifier press waits for the rest of the chord and leaves the current value in
         // place.
-        if (key is VK.None or VK.LeftCtrl or VK.RightCtrl or VK.LeftAlt or VK.RightAlt or VK.LeftShift or VK.RightShift or VK.LWin or VK.RWin)
+        if (key is Key.None or Key.LeftCtrl or Key.RightCtrl or Key.LeftAlt or Key.RightAlt or Key.LeftShift or Key.RightShift or Key.LWin or Key.RWin)
             return;
 
         var mods = Keyboard.Modifiers;
         // Backspace or Delete clear the box only when pressed bare. With a modifier they go on to
         // be formatted as a shortcut.
-        if ((key is VK.Back or VK.Delete) && mods == ModifierKeys.None)
+        if ((key is Key.Back or Key.Delete) && mods == ModifierKeys.None)
         {
             box.Text = "";
             _msg.Text = "";
@@ -136,7 +134,7 @@ public sealed class SettingsWindow : Window
         }
         // Tab is swallowed like every other key, so a bare Tab moves focus by hand rather than
         // being trapped.
-        if (key == VK.Tab && mods == ModifierKeys.None)
+        if (key == Key.Tab && mods == ModifierKeys.None)
         {
             box.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));
             return;
@@ -167,7 +165,7 @@ public sealed class SettingsWindow : Window
         if (clash.Key != null)
         {
             // Boxes are created only from Actions, so the matching entry is always found.
-            var other = _c.Actions.First(a => a.Item1 == clash.Key).Item2;
+            var other = _c.Actions.First(a => a.id == clash.Key).label;
             _msg.Text = $"{name} is already used by \"{other}\". Change or clear that one first.";
             return;
         }
