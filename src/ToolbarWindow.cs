@@ -99,9 +99,9 @@ public sealed class ToolbarWindow : Window
 
         _stack = new StackPanel { Margin = new Thickness(8, 6, 8, 8) };
         var modes = Grid2();
-        _cursorBtn = Icon("M6,3 L6,19 L10,15.5 L12.8,21 L15.2,19.9 L12.4,14.6 L18,14.6 Z",
+        _cursorBtn = IconButton("M6,3 L6,19 L10,15.5 L12.8,21 L15.2,19.9 L12.4,14.6 L18,14.6 Z",
             "Cursor (click through to the app underneath)", "cursor", () => c.Cursor());
-        _collapseBtn = Icon("M10,6 L16,12 L10,18", "Tuck the toolbar away", "collapse", () => SetCollapsed(true), true);
+        _collapseBtn = IconButton("M10,6 L16,12 L10,18", "Tuck the toolbar away", "collapse", () => SetCollapsed(true), true);
         modes.Children.Add(_cursorBtn);
         modes.Children.Add(_collapseBtn);
         _stack.Children.Add(modes);
@@ -125,7 +125,7 @@ public sealed class ToolbarWindow : Window
         ];
         foreach (var (tool, path, label, action) in toolDefs)
         {
-            var btn = Icon(path, label, action, () => c.SetTool(tool));
+            var btn = IconButton(path, label, action, () => c.SetTool(tool));
             _toolButtons[tool] = btn;
             tools.Children.Add(btn);
         }
@@ -167,7 +167,7 @@ public sealed class ToolbarWindow : Window
         ];
         foreach (var (mode, path, label) in dockDefs)
         {
-            var btn = Icon(path, label, null, () => SetDock(mode));
+            var btn = IconButton(path, label, null, () => SetDock(mode));
             _dockButtons[mode] = btn;
             dockRow.Children.Add(btn);
         }
@@ -175,17 +175,17 @@ public sealed class ToolbarWindow : Window
         _stack.Children.Add(Separator());
 
         var acts = Grid2();
-        acts.Children.Add(Icon("M9,6 L4,11 L9,16 M4,11 H14 A5,5 0 0 1 14,21 H10", "Undo", "undo", c.Undo, true));
-        acts.Children.Add(Icon("M15,6 L20,11 L15,16 M20,11 H10 A5,5 0 0 0 10,21 H14", "Redo", "redo", c.Redo, true));
-        acts.Children.Add(Icon("M4.5,7 H19.5 M9,7 V4 H15 V7 M6.5,7 L7.5,20 H16.5 L17.5,7", "Clear all ink", "clear", c.Clear, true));
-        var eye = Icon("M2,12 C6,5 18,5 22,12 C18,19 6,19 2,12 Z M9,12 A3,3 0 1 0 15,12 A3,3 0 1 0 9,12",
+        acts.Children.Add(IconButton("M9,6 L4,11 L9,16 M4,11 H14 A5,5 0 0 1 14,21 H10", "Undo", "undo", c.Undo, true));
+        acts.Children.Add(IconButton("M15,6 L20,11 L15,16 M20,11 H10 A5,5 0 0 0 10,21 H14", "Redo", "redo", c.Redo, true));
+        acts.Children.Add(IconButton("M4.5,7 H19.5 M9,7 V4 H15 V7 M6.5,7 L7.5,20 H16.5 L17.5,7", "Clear all ink", "clear", c.Clear, true));
+        var eye = IconButton("M2,12 C6,5 18,5 22,12 C18,19 6,19 2,12 Z M9,12 A3,3 0 1 0 15,12 A3,3 0 1 0 9,12",
             "Hide or show the ink (the toolbar stays)", "toggleOverlay", c.ToggleOverlay, true);
-        // Icon always makes the Path the button's Content, so the cast holds and SetState can swap
+        // IconButton always makes the Path the button's Content, so the cast holds and SetState can swap
         // the eye's geometry in place.
         _eyePath = (Path)eye.Content;
         acts.Children.Add(eye);
-        acts.Children.Add(Icon("M9,12 A3,3 0 1 0 15,12 A3,3 0 1 0 9,12 M12,3 V6 M12,18 V21 M3,12 H6 M18,12 H21 M5.6,5.6 L7.7,7.7 M16.3,16.3 L18.4,18.4 M18.4,5.6 L16.3,7.7 M7.7,16.3 L5.6,18.4", "Settings: keyboard shortcuts", null, c.OpenSettings, true));
-        acts.Children.Add(Icon("M12,3 V12 M6.5,6.5 A8,8 0 1 0 17.5,6.5", "Quit InkOverlay", null, c.Quit, true));
+        acts.Children.Add(IconButton("M9,12 A3,3 0 1 0 15,12 A3,3 0 1 0 9,12 M12,3 V6 M12,18 V21 M3,12 H6 M18,12 H21 M5.6,5.6 L7.7,7.7 M16.3,16.3 L18.4,18.4 M18.4,5.6 L16.3,7.7 M7.7,16.3 L5.6,18.4", "Settings: keyboard shortcuts", null, c.OpenSettings, true));
+        acts.Children.Add(IconButton("M12,3 V12 M6.5,6.5 A8,8 0 1 0 17.5,6.5", "Quit InkOverlay", null, c.Quit, true));
         _stack.Children.Add(acts);
         // A top-lit card with a hairline edge and a drop shadow.
         _panel = Card(_stack, Shadow);
@@ -622,7 +622,7 @@ public sealed class ToolbarWindow : Window
         return b;
     }
 
-    private ToggleButton Icon(string pathData, string label, string? actionId, Action a, bool momentary = false)
+    private ToggleButton IconButton(string pathData, string label, string? actionId, Action a, bool momentary = false)
     {
         var art = new Path
         {
