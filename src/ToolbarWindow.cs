@@ -143,7 +143,7 @@ public sealed class ToolbarWindow : Window
         {
             // A size of 10 gives a dot 12 DIPs across. Its Fill is bound to its own inherited
             // Foreground, so it follows the button's text colour the same way the icon strokes do.
-            var dot = new Ellipse { Width = 4 + sz * 0.8, Height = 4 + sz * 0.8, Stroke = null! };
+            var dot = new Ellipse { Width = 4 + sz * 0.8, Height = 4 + sz * 0.8 };
             dot.SetBinding(Shape.FillProperty, new System.Windows.Data.Binding
             {
                 Path = new PropertyPath(TextElement.ForegroundProperty),
@@ -427,7 +427,7 @@ public sealed class ToolbarWindow : Window
         if (wa.IsEmpty) return;
         _panel.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
         var desired = Horizontal ? _panel.DesiredSize.Width : _panel.DesiredSize.Height;
-        var avail = (Horizontal ? wa.Width : wa.Height) - 36 - EdgeGap * 2;
+        var avail = (Horizontal ? wa.Width : wa.Height) - Shadow * 2 - EdgeGap * 2;
         // Scale is never above 1 and never below 0.5, and Max(desired, 1) avoids dividing by zero.
         // Example: a work area 1040 high gives avail = 1040 - 36 - 8 = 996. A desired height of
         // 1200 then gives s = 0.83.
