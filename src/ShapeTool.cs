@@ -48,10 +48,10 @@ internal static class ShapeTool
                 break;
         }
 
-        var attrs2 = attrs.Clone();
+        var sharp = attrs.Clone();
         // Smoothing is turned off so corners stay sharp. It is set on a clone so the caller's
         // attributes are untouched.
-        attrs2.FitToCurve = false;
-        return new Stroke(pts, attrs2);
+        sharp.FitToCurve = false;
+        return new Stroke(pts, sharp);
     }
 }
